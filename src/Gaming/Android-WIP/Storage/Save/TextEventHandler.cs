@@ -1,0 +1,3 @@
+namespace TelraNix.Engine {
+  public delegate void TextEventHandler(object sender, string text);
+}

@@ -1,0 +1,7 @@
+namespace TelraNix.Engine {
+  public enum ScarabSpawnTypes {
+    WalkForward,
+    Sleeping,
+    RocketUpward,
+  }
+}

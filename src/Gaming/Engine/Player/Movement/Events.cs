@@ -1,0 +1,4 @@
+namespace TelraNix.Engine {
+  public delegate void VelocityEventHandler(int oldVelocity,
+                                            Directions oldMovingDirection);
+}

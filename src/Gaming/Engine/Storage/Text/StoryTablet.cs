@@ -1,0 +1,4 @@
+namespace TelraNix.Engine {
+  public delegate void StoryTabletTextEventHandler(int tabletInstanceID,
+                                                   string text);
+}

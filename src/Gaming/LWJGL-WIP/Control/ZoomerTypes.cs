@@ -1,0 +1,7 @@
+namespace TelraNix.Engine {
+  public enum ZoomerTypes {
+    None,
+    CanWalkUpWalls,
+    CanWalkOnCeilings
+  }
+}

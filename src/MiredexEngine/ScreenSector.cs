@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using System;
+using System.Diagnostics;
+
+/* To speed up collision operations, the Provider classes keep track of every game object in a 
+ * grid of sectors.  By iterating only the items within sectors
+ * close to one another, we avoid iterating large lists of collidable objects.
+ */
+
+namespace TelraNix.Engine
+{
+    class ScreenSector
+    {
+        public List<Body> Bodies = new List<Body>();
+        public List<ScreenSector> AdjacentSectors = new List<ScreenSector>();
+        
+        private readonly int GridX;
+        private readonly int GridY;
+        private readonly int XMin;
+        private readonly int YMin;
+        private readonly int XMax;
+        private readonly int YMax;
+
+        public static ScreenSector[][] BuildScreenSectors(int gridXMax, int gridYMax, List<ScreenSector> outputList)
+        {
+            ScreenSector[][] arr = new ScreenSector[gridYMax][];
+
+            /* Build our grid: */
+
+            for (int y = 0; y < gridYMax; y++)
+            {
+                arr[y] = new ScreenSector[gridXMax];
+
+                for (int x = 0; x < gridXMax; x++)
+                {
+                    ScreenSector s = new ScreenSector(x, y);
+                    arr[y][x] = s;
+                    outputList.Add(s);
+                }
+            }
+
+            /* For each square, we'll find out which other squares intersect it: */
+
+            foreach (ScreenSector ssector in outputList)
+            {
+                int gridX = ssector.GridX;
+                int gridY = ssector.GridY;
+
+                foreach (ScreenSector s in outputList)
+                {
+                    if ( s != ssector )
+                    {
+                        if (s.GridX >= gridX - 1 && s.GridX <= gridX + 1 && s.GridY >= gridY - 1 && s.GridY <= gridY + 1)
+                        {
+                            ssector.AdjacentSectors.Add(s);
+                        }
+                    }
+                }
+
+                ssector.AdjacentSectors.Add(ssector);
+            }              
+
+            return arr;
+        }
+
+        private ScreenSector(int gridX, int gridY)
+        {
+            GridX = gridX;
+            GridY = gridY;
+            XMin = GridX * 24;
+            YMin = GridY * 24;
+            XMax = XMin + 24;
+            YMax = YMin + 24;
+        }
+
+        public void AddBody(Body body)
+        {
+            Bodies.Add(body);
+        }
+
+        [Conditional("DEBUG")]
+        private void EnsureWithinBounds(Body body)
+        {
+            if (!IsProperSectorFor(body))
+            {
+                // Something's wrong!
+                throw new InvalidOperationException("Adding body to wrong sector: " + body + ", " + this);
+            }
+        }
+
+        public void RemoveBody(Body body)
+        {
+            if ( !Bodies.Contains( body ) )
+            {
+                return;
+            }
+
+            Bodies.Remove(body);
+        }
+
+        public void ClearBodies()
+        {
+            Bodies.Clear();
+        }
+
+        public bool IsProperSectorFor(Body body)
+        {
+            if (body.XScreenPixels < XMin || body.XScreenPixels > XMax || body.YScreenPixels < YMin || body.YScreenPixels > YMax)
+            {
+                // Nope.
+                return false;
+            }
+
+            return true;
+        }
+
+        public bool ContainsBody(Body body)
+        {
+            return Bodies.Contains(body);
+        }
+
+        public void Validate()
+        {
+            foreach (Body body in Bodies)
+            {
+                if (body.LeftSubPixel < XMin || body.TopSubPixel < YMin || body.LeftSubPixel > XMax || body.TopSubPixel > YMax)
+                {
+                    if (body.LeftSubPixel < 0 || body.TopSubPixel < 0)
+                    {
+                        // ignore
+                        return;
+                    }
+                    else
+                    {
+                        throw new InvalidOperationException();
+                    }
+                }
+            }
+        }
+
+        public override string ToString()
+        {
+            return "Sector[" + XMin + ", " + YMin + "], body count: " + Bodies.Count;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using Microsoft.Xna.Framework;
+
+namespace TelraNix.Engine
+{
+    public enum CursorStyles { SolidSquare, OuterBorder, SpinningSoul, Flame };
+}

@@ -1,0 +1,9 @@
+using System;
+namespace TelraNix.Engine
+{
+    public interface IActivateable
+    {
+        void Activate();
+        event EventHandler Activated;
+    }
+}

@@ -1,0 +1,8 @@
+namespace TelraNix.Engine
+{
+    public interface IOffsetProvider
+    {
+        int XSubPixelLocal { get; }
+        int YSubPixelLocal { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+namespace TelraNix.Engine
+{
+    public interface IRailConsumer
+    {
+        IRailSystem RailProvider { set; }
+        Point GridPosition { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelraNix.Engine
+{
+    public interface IStringArrayConsumer
+    {
+        void ConsumeStringArray(string[] strings);
+    }
+}
