@@ -615,7 +615,7 @@ namespace TelraNix.Engine
         public BodySupportStates GetSupportedStatus(KinematicBody possibleFloor)
         {
             // Assumption: Kinematics don't SUPPORT, only dynamics do.  So handle the case where we are actually a kinematic.
-            if (this.BodyType == BodyTypes.Kinematic)
+            if (this.BodyType == BodyTypes.MovingKinematic)
             {
                 // If we are a kinematic, we don't care about support.
                 return BodySupportStates.Unsupported;
@@ -633,7 +633,7 @@ namespace TelraNix.Engine
                 return BodySupportStates.Unsupported;
             }
 
-            if (this is KinematicBody && possibleFloor.KinematicClippingMode == KinematicClippingModeTypes.NoSupport)
+            if (this is KinematicBody && possibleFloor.KinematicClippingMode == ClippingModes.DoesNotClip)
             {
                 // Because:
                 // 1) We're a Kinematic we can never be supported (assumption!).

@@ -25,7 +25,7 @@ namespace TelraNix.Engine
                 var victimCreature = victim as Creature;
                 if (victimCreature != null)
                 {
-                    if (attackingCreature.Faction != Factions.None 
+                    if (attackingCreature.Faction != CreatureFactions.Neutral 
                         && attackingCreature.Faction == victimCreature.Faction)
                         return false;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using TelraNix.Engine;
-using TelraNix.Cyretor.Actors.KinematicActors;
 
 namespace TelraNix.Engine
 {
@@ -131,7 +130,7 @@ namespace TelraNix.Engine
 
         public bool CannotBePushedBy(Directions d, int force)
         {
-            if (BodyType == BodyTypes.Immovable)
+            if (BodyType == BodyTypes.NonMoving)
                 return true;
 
             int pushForceOnThisBody = _pushForces[d.Opposite()];
@@ -159,7 +158,7 @@ namespace TelraNix.Engine
             if (obstructor == null)
                 return null;
 
-            if (obstructor.BodyType == BodyTypes.Immovable)
+            if (obstructor.BodyType == BodyTypes.NonMoving)
             {
                 return obstructor;
             }
@@ -175,7 +174,7 @@ namespace TelraNix.Engine
        
         public bool TryMove(Directions d, int velocity, int acceleration, int force)
         {
-            if (BodyType == BodyTypes.Immovable)
+            if (BodyType == BodyTypes.NonMoving)
             {
                 return false;
             }
@@ -422,7 +421,7 @@ namespace TelraNix.Engine
         public override void MoveWithVelocity(MovementAxis axis)
         {
             // Move instantaneously:
-            if (BodyType == BodyTypes.Immovable)
+            if (BodyType == BodyTypes.NonMoving)
             {
                 if (DynamicObstructionRect.Width == 0) CacheDynamicObstructionRect();
                 MovementSinceLastFrame = Vector2.Zero;

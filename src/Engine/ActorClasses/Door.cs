@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 
 namespace TelraNix.Engine
 {
-    public enum DoorStates { Closed, Open, Sealed };
     public class Door : KinematicActor
     {
         public DoorStates CurrentState;

@@ -21,8 +21,8 @@ namespace TelraNix.Engine
 
         public int FrameDelay;
         public float Scale = 1.0f;
-        public int OffsetX = PixelConstants.PixelsPerTile / 2;
-        public int OffsetY = PixelConstants.PixelsPerTile / 2;
+        public int OffsetX = Constants.TileSize / 2;
+        public int OffsetY = Constants.TileSize / 2;
 
         private SpriteLayers _layer;
         public bool AnimationReversed;
@@ -95,7 +95,7 @@ namespace TelraNix.Engine
         static int RotTicks = 16;
         static int RotTicksFine = 16 * 4;
 
-        static readonly Vector2 Origin = new Vector2((float)(PixelConstants.PixelsPerTile / 2), (float)(PixelConstants.PixelsPerTile / 2));
+        static readonly Vector2 Origin = new Vector2((float)(Constants.TileSize / 2), (float)(Constants.TileSize / 2));
 
         static Sprite()
         {
@@ -174,8 +174,8 @@ namespace TelraNix.Engine
             this.DrawColor = Color.White;
             this.TileSheet = tileSheet;
             this.SourceAreaForFirstFrame = new Rectangle(
-                index.X * PixelConstants.PixelsPerTile,
-                index.Y * PixelConstants.PixelsPerTile,
+                index.X * Constants.TileSize,
+                index.Y * Constants.TileSize,
                 index.Size,
                 index.Size
                 );
@@ -256,7 +256,7 @@ namespace TelraNix.Engine
                 return;
 
             Rectangle source = this.SourceAreaForFirstFrame;
-            source.X += PixelConstants.PixelsPerTile * this._currentFrame;
+            source.X += Constants.TileSize * this._currentFrame;
             this.SpriteBatch.Draw(
                 this.TileSheet,
                 new Vector2(this.DrawPosition.X + OffsetX, this.DrawPosition.Y + OffsetY),

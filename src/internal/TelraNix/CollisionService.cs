@@ -151,7 +151,7 @@ namespace TelraNix.Engine
 				return false;
 			}
 
-			if (potentialWall.KinematicClippingMode == ClippingModes.Intangible)
+			if (potentialWall.KinematicClippingMode == ClippingModes.DoesNotClip)
 			{
 				return false;
 			}
@@ -207,7 +207,7 @@ namespace TelraNix.Engine
 									movingBody._blockingBodyToRight = null;
 								}
 
-								if (d.GetAxis() == Axis.X)
+								if (d.GetAxis() == MovementAxis.X)
 								{
 									if (other.ReachedTargetX)
 									{
@@ -311,7 +311,7 @@ namespace TelraNix.Engine
 						KinematicBody other = b as KinematicBody;
 						if (other != null)
 						{
-							if (body.GetSupportedStatus(other) != BodySupportStates.NotSupported)
+							if (body.GetSupportedStatus(other) != BodySupportStates.Unsupported)
 							{
 								int layerXLeftOfOther = other.DynamicObstructionRect.Left;
 								int layerXRightOfOther = other.DynamicObstructionRect.Right;
@@ -568,7 +568,7 @@ namespace TelraNix.Engine
 					if ((b != body) && b.AffectedByGravity)
 					{
 						status = b.GetSupportedStatus(body);
-						if (status != BodySupportStates.NotSupported)
+						if (status != BodySupportStates.Unsupported)
 						{
 							if (b.BodyType == BodyTypes.MovingKinematic)
 							{
@@ -624,7 +624,7 @@ namespace TelraNix.Engine
 					{
 						if (b.AffectedByGravity || (b is DynamicBody && (b as DynamicBody).IsWallZoomer))
 						{
-							if (b.GetSupportedStatus(body) != BodySupportStates.NotSupported)
+							if (b.GetSupportedStatus(body) != BodySupportStates.Unsupported)
 							{
 								if (b.BodyType == BodyTypes.MovingKinematic)
 								{

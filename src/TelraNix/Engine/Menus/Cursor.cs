@@ -170,7 +170,7 @@ namespace TelraNix.Engine.Menus
 			if (--_blinkTimer < 0)
 				_blinkTimer = BlinkTime;
 
-			if (Style == CursorStyles.SolidWhite)
+			if (Style == CursorStyles.SolidSquare)
 			{
 				Sprite = SolidWhiteSprite;
 				Sprite.DrawPosition = new Point(X * (16 + Padding) + TopLeftPosition.X, Y * (16 + Padding) + TopLeftPosition.Y);
