@@ -6,21 +6,6 @@ namespace TelraNix.Engine
 {
 	public class TextSprite
 	{
-		#region Enums
-
-		/// <summary>
-		///     Does the sprite currently exist or are in a transition from fade in to fade out.
-		/// </summary>
-		private enum FaderStages
-		{
-			FullyFadedOut,
-			FadingIn,
-			FullyFadedIn,
-			FadingOut,
-		} 
-
-		#endregion
-
 		private readonly GraphicsProvider GraphicsProvider;
 
 		/// <summary>

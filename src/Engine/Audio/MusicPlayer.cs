@@ -196,6 +196,7 @@ namespace TelraNix.Engine.Audio
 
         public void Initialize()
         {
+            MediaPlayer.MediaStateChanged += MediaPlayer_MediaStateChanged;
         }
 
        

@@ -49,7 +49,12 @@ namespace TelraNix.Engine
                     PowerDown();
             }
             else
-                PowerDown();
+            {
+                if (CircuitCanBeBroken)
+                    PowerDown();
+                else
+                    PowerUp();
+            }
         }
 
         private bool CircuitCanBeBroken 

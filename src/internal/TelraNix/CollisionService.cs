@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
@@ -353,6 +354,40 @@ namespace TelraNix.Engine
 
 		public bool LineOfSightBetweenBodies(Body lookingBody, Body targetBody)
 		{
+			Point from = lookingBody.PositionPixel;
+			Point to = targetBody.PositionPixel;
+			int steps = Math.Max(1, Math.Max(Math.Abs(to.X - from.X), Math.Abs(to.Y - from.Y)));
+			foreach (Body body in _allBodies)
+			{
+				if (body != lookingBody && body != targetBody && ClipsDynamics(body))
+				{
+					for (int i = 0; i <= steps; i++)
+					{
+						Point p = new Point(from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps);
+						if (body.DynamicObstructionRect.Contains(p))
+						{
+							return false;
+						}
+					}
+				}
+			}
+			return true;
+		}
+
+		static bool ClipsDynamics(Body body)
+		{
+			return body.BodyType != BodyTypes.Dynamic && !body.DoNotClipDynamics && !body.IsExpired;
+		}
+
+		bool IsSafeArea(Rectangle area, Body checkBody)
+		{
+			foreach (Body body in _allBodies)
+			{
+				if (body != checkBody && ClipsDynamics(body) && body.CollidesWithDynamic(area))
+				{
+					return false;
+				}
+			}
 			return true;
 		}
 
@@ -545,6 +580,18 @@ namespace TelraNix.Engine
 
 		public void HaltBodiesRestingOnMe(KinematicBody body)
 		{
+			ScreenSector sector = _bodyTable[body];
+			foreach (ScreenSector adjacent in sector.AdjacentSectors)
+			{
+				foreach (Body b in adjacent.Bodies)
+				{
+					if ((b != body) && b.AffectedByGravity && b.GetSupportedStatus(body) != BodySupportStates.Unsupported)
+					{
+						b.Halt(MovementAxis.X);
+						b.Halt(MovementAxis.Y);
+					}
+				}
+			}
 		}
 
 		public void PushBodiesRestingOnMe(KinematicBody body, Directions d, int velocity, int acceleration, bool alsoPushDynamics)
@@ -838,7 +885,31 @@ namespace TelraNix.Engine
 
 		public Point GetNearestSafePoint(Point position, Body checkBody)
 		{
-			throw new System.NotImplementedException();
+			int halfWidth = checkBody.HalfWidthSubpixel / 256;
+			int halfHeight = checkBody.HalfHeightSubpixel / 256;
+			if (IsSafeArea(new Rectangle(position.X - halfWidth, position.Y - halfHeight, halfWidth * 2, halfHeight * 2), checkBody))
+			{
+				return position;
+			}
+
+			// Search the room in grid steps around the position, keeping the nearest safe point.
+			const int step = Constants.KinematicObstructionGridSize;
+			Point nearest = position;
+			long nearestDistance = long.MaxValue;
+			for (int x = position.X % step; x + halfWidth <= ScreenXMax; x += step)
+			{
+				for (int y = position.Y % step; y + halfHeight <= ScreenYMax; y += step)
+				{
+					long distance = (long)(x - position.X) * (x - position.X) + (long)(y - position.Y) * (y - position.Y);
+					if (x >= halfWidth && y >= halfHeight && distance < nearestDistance
+						&& IsSafeArea(new Rectangle(x - halfWidth, y - halfHeight, halfWidth * 2, halfHeight * 2), checkBody))
+					{
+						nearest = new Point(x, y);
+						nearestDistance = distance;
+					}
+				}
+			}
+			return nearest;
 		}
 
 		public static bool ResolveClipping(DynamicBody dynamicBody, KinematicBody kinematicBody, MovementAxis axis)
