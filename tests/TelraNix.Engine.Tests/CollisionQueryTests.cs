@@ -6,6 +6,35 @@ namespace TelraNix.Engine.Tests
     public class CollisionQueryTests
     {
         [Fact]
+        public void FeetAdjacencyNeighbourCountAndRotatingPushAnswerFromTheRoom()
+        {
+            TestGame.Do(g =>
+            {
+                var world = new World();
+                var floor = world.Row(0, 5, 13);
+                var crates = world.Row(8, 9, 11);
+                var onFloor = world.AddBody(40, 180);
+                var onEdge = world.AddBody(96, 180);
+                world.Step(40);
+
+                Assert.Equal(FeetSupportedStatuses.BothFeet, world.Collision.GetFeetSupportedStatus(onFloor));
+                Assert.Equal(FeetSupportedStatuses.LeftFootOnly, world.Collision.GetFeetSupportedStatus(onEdge));
+                Assert.Same(crates[1].KinematicBody, world.Collision.GetAdjacentKinematic(crates[0].KinematicBody, Directions.Right));
+                Assert.Null(world.Collision.GetAdjacentKinematic(crates[0].KinematicBody, Directions.Left));
+                // Sectors are 24 pixels: around (40, 202) lie floor tiles 0 to 3 and the body itself.
+                Assert.Equal(5, world.Collision.GetBodyCountNearMe(onFloor));
+
+                world.Collision.PushAndRotateBodiesOnMe(floor[2].KinematicBody, RotationDirections.Clockwise, 512, 0);
+                world.Step(1);
+                Assert.Equal(42, onFloor.XScreenPixels);
+                world.Collision.PushAndRotateBodiesOnMe(floor[2].KinematicBody, RotationDirections.Counterclockwise, 512, 0);
+                world.Step(1);
+                Assert.Equal(40, onFloor.XScreenPixels);
+                Assert.Equal(96, onEdge.XScreenPixels);
+            });
+        }
+
+        [Fact]
         public void LineOfSightIsBrokenOnlyByABodyThatClipsDynamics()
         {
             TestGame.Do(g =>

@@ -137,7 +137,7 @@ namespace TelraNix.Engine.Tests
         /// <summary>Presses or releases a key of the real keyboard (xdotool keydown/keyup) and lets a few frames pass.</summary>
         public static void Key(string upOrDown, string key)
         {
-            using (var xdotool = System.Diagnostics.Process.Start("xdotool", "search --pid " + Environment.ProcessId + " windowfocus key" + upOrDown + " " + key))
+            using (var xdotool = System.Diagnostics.Process.Start("xdotool", "search --sync --onlyvisible --pid " + Environment.ProcessId + " windowfocus key" + upOrDown + " " + key))
                 xdotool.WaitForExit();
             for (int i = 0; i < 5; i++)
             {

@@ -14,7 +14,18 @@ namespace TelraNix.Engine.Tests
         public readonly List<Actor> Actors = new List<Actor>();
         public readonly List<Door> DoorsEntered = new List<Door>();
         public Creature Hero;
+        /// <summary>Runs where a controller drives its entity: after SetIntention, before the collisions.</summary>
+        public System.Action Input;
         private readonly List<Actor> _added = new List<Actor>();
+
+        public DynamicBody AddBody(int x, int y)
+        {
+            var body = new DynamicBody();
+            body.SetDimensions(6, 6);
+            body.WarpTo(x, y);
+            Collision.AddBody(body);
+            return body;
+        }
 
         public T Add<T>(T actor, int x, int y) where T : Actor
         {
@@ -48,6 +59,8 @@ namespace TelraNix.Engine.Tests
                 foreach (var actor in Actors)
                     actor.SetIntention();
                 InputProvider.Instance.Update();
+                if (Input != null)
+                    Input();
                 Collision.Update();
                 foreach (var actor in Actors)
                     actor.ValidateIntention();
@@ -78,7 +91,7 @@ namespace TelraNix.Engine.Tests
         }
     }
 
-    /// <summary>The caller's wall or crate.</summary>
+    /// <summary>The caller's wall or crate; a wooden one bursts into debris.</summary>
     public class Block : KinematicActor
     {
         public Block(BodyTypes bodyType) : base(bodyType)
@@ -86,9 +99,10 @@ namespace TelraNix.Engine.Tests
             Sprite = GraphicsProvider.CreateRegionTile(0, 0);
         }
 
-        public void BurstIntoDebris()
+        protected override void OnDestroyed()
         {
-            SpawnDebris(Material);
+            if (Material == Materials.Wood)
+                SpawnDebris(Material);
         }
     }
 
