@@ -137,6 +137,7 @@ namespace TelraNix.Engine.Tests
         /// <summary>Presses or releases a key of the real keyboard (xdotool keydown/keyup) and lets a few frames pass.</summary>
         public static void Key(string upOrDown, string key)
         {
+            Start();
             using (var xdotool = System.Diagnostics.Process.Start("xdotool", "search --sync --onlyvisible --pid " + Environment.ProcessId + " windowfocus key" + upOrDown + " " + key))
                 xdotool.WaitForExit();
             for (int i = 0; i < 5; i++)
@@ -146,16 +147,21 @@ namespace TelraNix.Engine.Tests
             }
         }
 
-        /// <summary>Draws one frame the way a game does and returns its pixels.</summary>
-        public Color[] Render(Action draw)
+        /// <summary>Draws one frame the way a game does (Begin BackToFront) and returns its pixels, Width wide.</summary>
+        public Color[] Render(Action draw, int height = Height)
         {
-            GraphicsDevice.Clear(Color.Black);
-            SpriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
-            draw();
-            SpriteBatch.End();
-            var pixels = new Color[Width * Height];
-            GraphicsDevice.GetBackBufferData(pixels);
-            return pixels;
+            using (var target = new RenderTarget2D(GraphicsDevice, Width, height))
+            {
+                GraphicsDevice.SetRenderTarget(target);
+                GraphicsDevice.Clear(Color.Black);
+                SpriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
+                draw();
+                SpriteBatch.End();
+                GraphicsDevice.SetRenderTarget(null);
+                var pixels = new Color[Width * height];
+                target.GetData(pixels);
+                return pixels;
+            }
         }
 
         public static int CountPixels(Color[] pixels, Rectangle area, Func<Color, bool> match)

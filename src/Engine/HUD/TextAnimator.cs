@@ -118,7 +118,7 @@ namespace TelraNix.Engine
                 if (currentCount >= widthInChars)
                 {
                     sb.AppendLine(text.Substring(placeToCut, lastBreakAt - placeToCut).Trim());
-                    currentCount = currentCount - (lastBreakAt - placeToCut);
+                    currentCount = i - lastBreakAt;
                     placeToCut = lastBreakAt;
                 }
                 else

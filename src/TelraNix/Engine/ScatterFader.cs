@@ -28,7 +28,7 @@ namespace TelraNix.Engine
             {
                 for (int i = 0; i < this._blackBoxes.Count; i++)
                 {
-                    this._blackBoxes[i].Invisible = this._fadeThresholds[i] <= base.FadeLevel;
+                    this._blackBoxes[i].Invisible = this._fadeThresholds[i] < base.FadeLevel;
                 }
             }
             base.Update(gameTime);
