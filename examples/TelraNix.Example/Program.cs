@@ -8,10 +8,8 @@ using TelraNix.Engine.Menus;
 
 namespace TelraNix.Example
 {
-    /// <summary>
-    /// A one-room game that plays the caller's part: it registers the engine's services, builds a room
-    /// and runs the engine's frame order. Arrows walk, Z jumps, C dashes, Up enters the door, Enter pauses.
-    /// </summary>
+    // A one-room game that plays the caller's part: it registers the engine's services, builds a room and
+    // runs the engine's frame order. Arrows walk, Z jumps, C dashes, Up enters the door, Enter pauses.
     public class ExampleGame : Game, IContentService, IWorldService
     {
         const int WidthInTiles = 25;
@@ -60,7 +58,6 @@ namespace TelraNix.Example
             _storyText.Initialize();
             _popup = new ModalPopup();
             _popup.Initialize();
-            _popup.Visible = false;
 
             _pauseMenu = new Menu { Header = "Paused" };
             _pauseMenu.Add(new MenuItem("Resume"));
@@ -76,8 +73,7 @@ namespace TelraNix.Example
                 AddTile(WidthInTiles - 1, y);
             }
 
-            _door = new Door();
-            _door.CurrentState = DoorStates.Open;
+            _door = new Door { CurrentState = DoorStates.Open };
             _door.WarpToRoomGridPosition(20, HeightInTiles - 3);
             AddActor(_door);
 
@@ -167,7 +163,6 @@ namespace TelraNix.Example
         }
     }
 
-    /// <summary>A wall or floor tile.</summary>
     public class Tile : KinematicActor
     {
         public Tile() : base(BodyTypes.NonMoving)
@@ -177,7 +172,7 @@ namespace TelraNix.Example
         }
     }
 
-    /// <summary>The hero: an orange sprite for every pose, and a jump and a dash back on landing.</summary>
+    // The hero: an orange sprite for every pose, and a jump and a dash back on landing.
     public class Hero : Creature
     {
         public Hero()

@@ -28,7 +28,7 @@ namespace TelraNix.Engine.Tests
             {
                 file.Seek(start - start % 4, SeekOrigin.Begin);
                 var bytes = new byte[file.Length - file.Position];
-                file.Read(bytes, 0, bytes.Length);
+                file.ReadExactly(bytes);
                 int peak = 0;
                 for (int i = 0; i + 1 < bytes.Length; i += 2)
                     peak = Math.Max(peak, Math.Abs((int)BitConverter.ToInt16(bytes, i)));
