@@ -28,7 +28,7 @@ namespace TelraNix.Engine.Tests
         [Fact]
         public void TypedTextReachesTheConsumerAndASecondRequestWhileOpenThrows()
         {
-            var stdin = new AnonymousPipeServer();
+            var stdin = new TypedLines();
             Console.SetIn(stdin.Reader);
             var consumer = new Consumer();
             TestGame.Do(g => g.OnScreenKeyboard.ShowKeyboard("Name", "Type a name", "Hero", consumer));
@@ -74,12 +74,12 @@ namespace TelraNix.Engine.Tests
         }
 
         /// <summary>Standard input that the test writes lines into while the game reads it.</summary>
-        class AnonymousPipeServer
+        class TypedLines
         {
             private readonly StreamWriter _writer;
             public readonly TextReader Reader;
 
-            public AnonymousPipeServer()
+            public TypedLines()
             {
                 var server = new System.IO.Pipes.AnonymousPipeServerStream(System.IO.Pipes.PipeDirection.Out);
                 var client = new System.IO.Pipes.AnonymousPipeClientStream(System.IO.Pipes.PipeDirection.In, server.ClientSafePipeHandle);

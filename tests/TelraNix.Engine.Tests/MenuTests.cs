@@ -31,9 +31,10 @@ namespace TelraNix.Engine.Tests
             Frames();
         }
 
-        static Menu Build(List<string> selected, out Menu sub)
+        /// <summary>Shows a main menu (One, Sub, Quit) whose Sub item opens a sub-menu (Deep); selections are listed.</summary>
+        static void Open(List<string> selected)
         {
-            sub = new Menu { Header = "Sub" };
+            var sub = new Menu { Header = "Sub" };
             var main = new Menu { Header = "Main menu" };
             foreach (var text in new[] { "One", "Sub", "Quit" })
                 main.Add(new MenuItem(text));
@@ -42,17 +43,15 @@ namespace TelraNix.Engine.Tests
             sub.Add(new MenuItem("Deep"));
             foreach (var item in new[] { main[0], main[1], main[2], sub[0] })
                 item.Selected += (s, e) => selected.Add(s.ToString());
-            return main;
+            TestGame.Do(g => g.MenuService.ShowMenu(main));
+            Frames(8);
         }
 
         [Fact]
         public void MenuShowsItsItemsAndTheCursorSelectsEntersSubMenusAndCloses()
         {
             var selected = new List<string>();
-            Menu sub;
-            var main = Build(selected, out sub);
-            TestGame.Do(g => g.MenuService.ShowMenu(main));
-            Frames(8);
+            Open(selected);
             Assert.True(TestGame.Get(g => g.MenuService.MenuIsVisible));
 
             var pixels = TestGame.Get(g => g.Render(() => g.MenuService.Draw(new GameTime())));
@@ -85,10 +84,7 @@ namespace TelraNix.Engine.Tests
         public void BGoesBackFromASubMenuToWhereTheCursorWasThenCloses()
         {
             var selected = new List<string>();
-            Menu sub;
-            var main = Build(selected, out sub);
-            TestGame.Do(g => g.MenuService.ShowMenu(main));
-            Frames(8);
+            Open(selected);
             Press("Down");
             Press("z");
             Press("x");

@@ -13,7 +13,6 @@ namespace TelraNix.Engine.Tests
         public readonly CollisionService Collision = new CollisionService(TestGame.Width / 16, TestGame.Height / 16);
         public readonly List<Actor> Actors = new List<Actor>();
         public readonly List<Door> DoorsEntered = new List<Door>();
-        public Creature Hero;
         /// <summary>Runs where a controller drives its entity: after SetIntention, before the collisions.</summary>
         public System.Action Input;
         private readonly List<Actor> _added = new List<Actor>();
@@ -77,7 +76,7 @@ namespace TelraNix.Engine.Tests
 
         public Creature GetHeroOnSamePlaneVisible(Creature lookingCreature)
         {
-            return Hero;
+            return null;
         }
 
         public void TryEnterDoor(Door door, Creature creature)
