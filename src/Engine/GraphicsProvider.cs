@@ -84,7 +84,7 @@ namespace TelraNix.Engine
 
         public void DrawString(string text, Point tilePosition, bool shadowed)
         {
-            DrawString(text, tilePosition, shadowed, Color.LightGray, false);
+            DrawString(text, new Point(tilePosition.X * 16, tilePosition.Y * 16 - 2), shadowed, Color.LightGray, false);
         }
 
         private static readonly Dictionary<Buttons, TileIndex> ButtonTiles = new Dictionary<Buttons, TileIndex>()

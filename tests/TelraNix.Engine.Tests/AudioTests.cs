@@ -19,6 +19,13 @@ namespace TelraNix.Engine.Tests
         /// <summary>The loudest sample OpenAL writes (Data/alsoft.conf: a wave file) while and after play runs.</summary>
         static int Peak(Action play)
         {
+            var peaks = Peaks(play);
+            return Math.Max(peaks[0], peaks[1]);
+        }
+
+        /// <summary>The loudest sample on the left and on the right (the wave file is 16-bit stereo).</summary>
+        static int[] Peaks(Action play)
+        {
             const string output = "sound-out.wav";
             Thread.Sleep(500);
             long start = new FileInfo(output).Length;
@@ -29,10 +36,10 @@ namespace TelraNix.Engine.Tests
                 file.Seek(start - start % 4, SeekOrigin.Begin);
                 var bytes = new byte[file.Length - file.Position];
                 file.ReadExactly(bytes);
-                int peak = 0;
+                var peaks = new int[2];
                 for (int i = 0; i + 1 < bytes.Length; i += 2)
-                    peak = Math.Max(peak, Math.Abs((int)BitConverter.ToInt16(bytes, i)));
-                return peak;
+                    peaks[i / 2 % 2] = Math.Max(peaks[i / 2 % 2], Math.Abs((int)BitConverter.ToInt16(bytes, i)));
+                return peaks;
             }
         }
 
@@ -53,6 +60,12 @@ namespace TelraNix.Engine.Tests
             int twice = Peak(() => { player.Update(new GameTime()); sfx.Play(); player.Update(new GameTime()); sfx.Play(); });
             Assert.True(once > 1000);
             Assert.True(twice > once * 3 / 2);
+
+            // The engine's pan runs 0 (left) to 1 (right): Play() is centred, Play(0f) is on the left.
+            var centred = Peaks(() => { player.Update(new GameTime()); sfx.Play(); });
+            Assert.InRange(centred[0], centred[1] * 4 / 5, centred[1] * 5 / 4);
+            var left = Peaks(() => { player.Update(new GameTime()); sfx.Play(0f); });
+            Assert.True(left[0] > left[1] * 2);
 
             player.SfxEnabled = false;
             Assert.InRange(Peak(() => { player.Update(new GameTime()); sfx.Play(); }), 0, 100);
@@ -104,6 +117,12 @@ namespace TelraNix.Engine.Tests
                     Assert.Equal(MediaState.Playing, MediaPlayer.State);
                     Assert.Equal(0.4f, MediaPlayer.Volume);
                     Assert.Same(second, music.CurrentSong);
+
+                    // No song is silence: the music stops.
+                    music.PlaySong(null, true);
+                    music.Update(new GameTime());
+                    Assert.Equal(MediaState.Stopped, MediaPlayer.State);
+                    Assert.Null(music.CurrentSong);
                 }
                 finally
                 {

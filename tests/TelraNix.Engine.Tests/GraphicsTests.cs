@@ -42,6 +42,7 @@ namespace TelraNix.Engine.Tests
                     provider.DrawString("MENU", new Point(20, 20), false, Color.White, false);
                     provider.DrawString("MIDDLE", new Point(0, 140), true, Color.White, true);
                     provider.DrawTinyString("tiny", 20, 100, Color.White);
+                    provider.DrawString("Shadowed", new Point(9, 7), true);
                     provider.DrawSolidRectangle(new Rectangle(100, 100, 30, 20), Color.Blue, SpriteLayers.Background);
                     provider.DrawTexture(provider.LoadTexture("Particles"), new Point(380, 0), SpriteLayers.Background);
                     title.Draw();
@@ -58,6 +59,8 @@ namespace TelraNix.Engine.Tests
                 Assert.True(TestGame.CountPixels(pixels, new Rectangle(150, 140, 100, 18), White) > 20);
                 Assert.Equal(0, TestGame.CountPixels(pixels, new Rectangle(0, 140, 140, 18), White));
                 Assert.True(TestGame.CountPixels(pixels, new Rectangle(150, 140, 100, 18), c => c == Color.Black) > 20);
+                Assert.True(TestGame.CountPixels(pixels, new Rectangle(144, 108, 80, 20), White) > 20);
+                Assert.True(TestGame.CountPixels(pixels, new Rectangle(144, 108, 80, 20), c => c == Color.Black) > 20);
                 Assert.Equal(30 * 20, TestGame.CountPixels(pixels, new Rectangle(100, 100, 30, 20), c => c == Color.Blue));
                 Assert.Equal(20 * 40, TestGame.CountPixels(pixels, new Rectangle(380, 0, 20, 40), c => c == Color.White));
                 for (int i = 0; i < sprites.Length; i++)

@@ -33,6 +33,9 @@ namespace TelraNix.Engine.Tests
                 second.Relay.SetStateLocally(ConnectionStates.DisconnectedFloating);
                 Assert.False(first.Relay.HasPower);
                 Assert.False(second.Relay.HasPower);
+                plant.DisconnectRelay(first.Relay, 1);
+                first.Relay.SetStateLocally(ConnectionStates.ConnectedFloating);
+                Assert.False(second.Relay.HasPower);
 
                 first.WarpToScreenPosition(40, 40);
                 other.WarpToScreenPosition(80, 40);

@@ -109,7 +109,8 @@ namespace TelraNix.Engine.Tests
                 var story = new StoryTextService();
                 story.Initialize();
                 var animator = story.TextAnimator;
-                story.ShowIntroText("Long ago", 10, 10);
+                animator.SetSpeed(MoveSpeeds.VeryFast);
+                story.ShowIntroText("Long ago", 10, 10); // back to one letter every second frame
                 story.Update(new GameTime());
                 Assert.True(animator.DrawColor.R < 60);
                 for (int i = 0; i < 10; i++) story.Update(new GameTime());
@@ -140,7 +141,9 @@ namespace TelraNix.Engine.Tests
                 story.ClearTextProviders();
                 var own = new Tablet { Active = true, Text = "My own words" };
                 story.AddStoryProvider(own);
-                for (int i = 0; i < 60 && own.Completed == 0; i++) story.Update(new GameTime());
+                animator.SetSpeed(MoveSpeeds.VeryFast);
+                // Four letters a frame: the 13 letters show in four frames after the one that sets them.
+                for (int i = 0; i < 5 && own.Completed == 0; i++) story.Update(new GameTime());
                 Assert.Equal("My own words" + Environment.NewLine, animator.CurrentSubString);
                 Assert.Equal(2, activated);
             });

@@ -93,7 +93,7 @@ namespace TelraNix.Engine.Audio
                     MediaPlayer.Stop();
                 }
             }
-            else if (_nextSong != null)
+            else if (_nextSong != null || _playSilence)
             {
                 StartPlayingNextSong();
             }

@@ -21,11 +21,11 @@ namespace TelraNix.Engine
         {
             switch (speed)
             {
-                case MoveSpeeds.Normal: AnimationDelay = 2; break;
+                case MoveSpeeds.Normal: AnimationDelay = 2; AnimationCharsPerFrame = 1; break;
                 case MoveSpeeds.VeryFast: AnimationDelay = 1; AnimationCharsPerFrame = 4; break;
                 case MoveSpeeds.Fast:
                 default:
-                    AnimationDelay = 2; break;
+                    AnimationDelay = 2; AnimationCharsPerFrame = 1; break;
             }
         }
 
@@ -83,7 +83,7 @@ namespace TelraNix.Engine
                 if (IsTextAnimating)
                 {
                     _textAnimationTimer = AnimationDelay;
-                    _textAnimationCurrentLength ++;
+                    _textAnimationCurrentLength = Math.Min(_textAnimationCurrentLength + AnimationCharsPerFrame, _text.Length);
                 }
             }
             _textSprite.Text = CurrentSubString;

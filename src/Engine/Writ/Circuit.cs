@@ -24,6 +24,7 @@ namespace TelraNix.Engine
         public void RemoveRelay(Relay relay)
         {
             _relays.Remove(relay);
+            relay.ConnectionStateChangedLocally -= new EventHandler(relay_ConnectionStateChanged);
         }
 
         public void PowerUp()
