@@ -83,7 +83,7 @@ namespace TelraNix.Engine
 
         public static MapPosition FromString(string input)
         {
-            var split = input.Split(',');
+            var split = input.Trim('[', ']').Split(',');
             int x = int.Parse(split[0]);
             int y = int.Parse(split[1]);
             return new MapPosition(x, y);

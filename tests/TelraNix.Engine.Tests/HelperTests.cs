@@ -58,6 +58,7 @@ namespace TelraNix.Engine.Tests
             Assert.True(new MapPosition(1, 2) != new MapPosition(2, 1));
             Assert.Equal(new MapPosition(-100, -100), MapPosition.Empty);
             Assert.Equal("[1,2]", new MapPosition(1, 2).ToString());
+            Assert.Equal(new MapPosition(1, -2), MapPosition.FromString(new MapPosition(1, -2).ToString()));
             Assert.Throws<InvalidOperationException>(() => new MapPosition(0, 0).GetAdjacentRoom(Directions.None));
             Assert.Throws<FormatException>(() => MapPosition.FromString("a,b"));
             Assert.Throws<IndexOutOfRangeException>(() => MapPosition.FromString("7"));

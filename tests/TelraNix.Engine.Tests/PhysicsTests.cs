@@ -27,6 +27,16 @@ namespace TelraNix.Engine.Tests
                 Assert.Equal(wall.Body.DynamicObstructionRect.Left, body.DynamicObstructionRect.Right);
                 Assert.Equal(0, body.VelocityX);
                 Assert.Equal(208, body.DynamicObstructionRect.Bottom);
+
+                // a block moved into the next sector and then destroyed no longer stops a falling body
+                var block = world.Add(new Block(BodyTypes.NonMoving), 24, 168);
+                world.Step();
+                block.WarpToScreenPosition(56, 168);
+                block.Destroy();
+                world.Step(2);
+                var faller = world.AddBody(56, 100);
+                world.Step(60);
+                Assert.Equal(208, faller.DynamicObstructionRect.Bottom);
             });
         }
 

@@ -78,6 +78,11 @@ namespace TelraNix.Engine.Audio
                 return;
             }
 
+            if (_musicSuspendedByCustomSoundtrack)
+            {
+                return;
+            }
+
             if (_fadeTimer > 0)
             {
                 _fadeTimer--;

@@ -1009,10 +1009,12 @@ namespace TelraNix.Engine
 			ScreenSector sector;
 			foreach (Body body in _bodiesToRemove)
 			{
-				_bodyTable.Remove(body);
+				_bodyTable.Remove(body, out sector);
 				_allBodies.Remove(body);
-				sector = GetSectorForPosition(body.XScreenPixels, body.YScreenPixels);
-				sector.RemoveBody(body);
+				if (sector != null)
+				{
+					sector.RemoveBody(body);
+				}
 			}
 			_bodiesToRemove.Clear();
 		}
