@@ -108,8 +108,8 @@ namespace TelraNix.Engine
         public void WarpToRoomGridPosition(int x, int y)
         {
             StartingGridPosition = new Point(x, y);
-            int gx = (x * 16) + 8;
-            int gy = (y * 16) + 8;
+            int gx = (x * Constants.TileSize) + 8;
+            int gy = (y * Constants.TileSize) + 8;
             
             WarpToScreenPosition(gx + OffsetWithinCellForMapPlacement.X, gy + OffsetWithinCellForMapPlacement.Y);
         }
@@ -213,10 +213,10 @@ namespace TelraNix.Engine
         {
             Rectangle kinematicRect = (Body as KinematicBody).KinematicObstructionRect;
             // convert tile coordinates to pixel based coodinates
-            Rectangle kinematicAreaInPixels = new Rectangle(kinematicRect.X * 8,
-                                                            kinematicRect.Y * 8,
-                                                            kinematicRect.Width * 8,
-                                                            kinematicRect.Height * 8);
+            Rectangle kinematicAreaInPixels = new Rectangle(kinematicRect.X * Constants.KinematicObstructionGridSize,
+                                                            kinematicRect.Y * Constants.KinematicObstructionGridSize,
+                                                            kinematicRect.Width * Constants.KinematicObstructionGridSize,
+                                                            kinematicRect.Height * Constants.KinematicObstructionGridSize);
             Color kinematicColor = kinematicRectColor;
             if (Body.BodyType == BodyTypes.MovingKinematic) kinematicColor = Color.Orange;
 
@@ -230,10 +230,10 @@ namespace TelraNix.Engine
 
         internal bool IsInGridPosition(int gridX, int gridY)
         {
-            if (this.Body.XScreenPixels >= gridX * 16 + 8 &&
-                this.Body.XScreenPixels < gridX * 16 + 16 + 8 &&
-                this.Body.YScreenPixels >= gridY * 16 + 8 &&
-                this.Body.YScreenPixels < gridY * 16 + 16 + 8)
+            if (this.Body.XScreenPixels >= gridX * Constants.TileSize + 8 &&
+                this.Body.XScreenPixels < gridX * Constants.TileSize + Constants.TileSize + 8 &&
+                this.Body.YScreenPixels >= gridY * Constants.TileSize + 8 &&
+                this.Body.YScreenPixels < gridY * Constants.TileSize + Constants.TileSize + 8)
             {
                 return true;
             }

@@ -277,9 +277,9 @@ namespace TelraNix.Engine
             }
             protected set
             {
-                if (value < -7936 || value > 7936)
+                if (value < -Constants.GlobalMaxVelocity || value > Constants.GlobalMaxVelocity)
                 {
-                    value = value < 0 ? -7936 : 7936;
+                    value = value < 0 ? -Constants.GlobalMaxVelocity : Constants.GlobalMaxVelocity;
                 }
                 this._velocityX = value;
             }
@@ -293,9 +293,9 @@ namespace TelraNix.Engine
             }
             protected set
             {
-                if (value < -7936 || value > 7936)
+                if (value < -Constants.GlobalMaxVelocity || value > Constants.GlobalMaxVelocity)
                 {
-                    value = value < 0 ? -7936 : 7936;
+                    value = value < 0 ? -Constants.GlobalMaxVelocity : Constants.GlobalMaxVelocity;
                 }
 
                 this._velocityY = value;
@@ -392,9 +392,9 @@ namespace TelraNix.Engine
                 newVelocity = -newVelocity;
             }
             
-            if (newVelocity > 7936)
+            if (newVelocity > Constants.GlobalMaxVelocity)
             {
-                newVelocity = 7936;
+                newVelocity = Constants.GlobalMaxVelocity;
             }
 
             switch (direction)

@@ -12,7 +12,7 @@ namespace TelraNix.Engine
 			{
 				IgnoreIntersections = true;
 				KinematicClippingMode = ClippingModes.ClipsWeightedBodiesOnly;
-				SetPushForce(500);
+				SetPushForce(Constants.ShockwavePushForce);
 				Name = "Shockwave";
 			}
 		}
@@ -29,8 +29,8 @@ namespace TelraNix.Engine
 
 		public CollisionService(int screenWidthInTiles, int screenHeightInTiles)
 		{
-			ScreenXMax = screenWidthInTiles * 16;
-			ScreenYMax = screenHeightInTiles * 16;
+			ScreenXMax = screenWidthInTiles * Constants.TileSize;
+			ScreenYMax = screenHeightInTiles * Constants.TileSize;
 			_screenSectorList = new List<ScreenSector>();
 			_screenSectorTable = ScreenSector.BuildScreenSectors(screenWidthInTiles, screenHeightInTiles, _screenSectorList);
 		}
@@ -54,7 +54,7 @@ namespace TelraNix.Engine
 
 		ScreenSector GetSectorForPosition(int screenX, int screenY)
 		{
-			int xIndex = screenX / 24;
+			int xIndex = screenX / Constants.CollisionSectorSize;
 			if (xIndex < 0)
 			{
 				xIndex = 0;
@@ -64,7 +64,7 @@ namespace TelraNix.Engine
 				xIndex = _screenSectorTable[0].Length - 1;
 			}
 
-			int yIndex = screenY / 24;
+			int yIndex = screenY / Constants.CollisionSectorSize;
 			if (yIndex < 0)
 			{
 				yIndex = 0;
@@ -568,13 +568,13 @@ namespace TelraNix.Engine
 			wave.WarpTo(exploder.PositionPixel.X, exploder.PositionPixel.Y);
 			SetProperSectorFor(wave);
 
-			wave.TryMove(Directions.Right, 384);
+			wave.TryMove(Directions.Right, Constants.ShockwaveVelocity);
 			wave.WarpTo(exploder.PositionPixel.X, exploder.PositionPixel.Y);
-			wave.TryMove(Directions.Up, 384);
+			wave.TryMove(Directions.Up, Constants.ShockwaveVelocity);
 			wave.WarpTo(exploder.PositionPixel.X, exploder.PositionPixel.Y);
-			wave.TryMove(Directions.Left, 384);
+			wave.TryMove(Directions.Left, Constants.ShockwaveVelocity);
 			wave.WarpTo(exploder.PositionPixel.X, exploder.PositionPixel.Y);
-			wave.TryMove(Directions.Down, 384);
+			wave.TryMove(Directions.Down, Constants.ShockwaveVelocity);
 			wave.Destroy();
 		}
 

@@ -76,9 +76,9 @@ namespace TelraNix.Engine
         }
         public virtual void SetDimensions(Rectangle areaInTiles)
         {
-            TopLeftPosition = new Point(areaInTiles.Location.X * 16, areaInTiles.Location.Y * 16);
-            Width = areaInTiles.Width * 16;
-            Height = areaInTiles.Height * 16;
+            TopLeftPosition = new Point(areaInTiles.Location.X * Constants.TileSize, areaInTiles.Location.Y * Constants.TileSize);
+            Width = areaInTiles.Width * Constants.TileSize;
+            Height = areaInTiles.Height * Constants.TileSize;
         }
         public static Game HostGame { get; set; }
 

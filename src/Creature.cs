@@ -32,14 +32,14 @@ namespace TelraNix.Engine
         /// </summary>
         protected int SquishTolerancePixels = 0;
 
-        protected int WalkVelocityMax = 256;
-        protected int WalkAcceleration = 48;
+        protected int WalkVelocityMax = Constants.DefaultCreatureWalkVelocityMax;
+        protected int WalkAcceleration = Constants.DefaultCreatureWalkAcceleration;
         // in the open air, we don't get as much friction to maintain control.
         // so we slow down our momentum.
-        protected int AirControlAcceleration = 16;
-        float AirDragFriction = 0.85f; // 1.0 means no friction, 1.1 speeds up, 0.9 slows down
+        protected int AirControlAcceleration = Constants.DefaultCreatureAirControlAcceleration;
+        float AirDragFriction = Constants.DefaultCreatureAirDragFriction; // 1.0 means no friction, 1.1 speeds up, 0.9 slows down
 
-        protected int JumpVelocity = 768;
+        protected int JumpVelocity = Constants.DefaultCreatureJumpVelocity;
 
         protected int _jumpsLeftCounter = 0;
         protected int _dashesLeftCounter = 0;
@@ -50,7 +50,7 @@ namespace TelraNix.Engine
         private int _dashPoseTimer;
         private int _fallJumpForgivenessTimer;
 
-        protected int AttackDelay = 45;
+        protected int AttackDelay = Constants.DefaultCreatureAttackDelay;
         protected int _attackTimer = 0;
 
         private int _intersectingDeathTimer;
@@ -130,10 +130,10 @@ namespace TelraNix.Engine
             }
             else
             {
-                if (_intersectingDeathTimer != 4
+                if (_intersectingDeathTimer != Constants.IntersectingDeathTime
                     && _lastNonIntersectingPosition != Point.Zero)
                 {
-                    int distance = _intersectingDeathTimer + 8;
+                    int distance = _intersectingDeathTimer + Constants.SquishToleranceDistance;
                     int diffX = Math.Abs(this.DynamicBody.PositionPixel.X - _lastNonIntersectingPosition.X);
                     int diffY = Math.Abs(this.DynamicBody.PositionPixel.Y - _lastNonIntersectingPosition.Y);
                     if (diffX > distance || diffY > distance)
@@ -143,7 +143,7 @@ namespace TelraNix.Engine
                         DebugHud.Log("Crushed!");
                     }
                 }
-                _intersectingDeathTimer = 4;
+                _intersectingDeathTimer = Constants.IntersectingDeathTime;
                 _lastNonIntersectingPosition = this.Body.PositionPixel;
                 this.DynamicBody.OrientationCollisionMode = false;
             }
@@ -179,7 +179,7 @@ namespace TelraNix.Engine
 
             if (this.DynamicBody.IsSupportedThisFrame)
             {
-                _fallJumpForgivenessTimer = 8;
+                _fallJumpForgivenessTimer = Constants.FallJumpForgivenessTime;
             }
         }
 

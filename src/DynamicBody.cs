@@ -171,7 +171,7 @@ namespace TelraNix.Engine
         {
             if (!AffectedByGravity)
                 return;
-            Accelerate(GravityDirection, 32);
+            Accelerate(GravityDirection, Constants.GravitySubPixelsPerFrameSquared);
         }
 
         bool _wasSupportedLastFrame = false;

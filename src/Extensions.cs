@@ -42,7 +42,7 @@ namespace TelraNix.Engine
 
 		public static float ToFloat(this SpriteLayers layer)
 		{
-			return (int)layer / 31f;
+			return (int)layer / (float)SpriteLayers.MAXIMUM;
 		}
 
 		public static RotationDirections Opposite(this RotationDirections rot)

@@ -50,8 +50,8 @@ namespace TelraNix.Engine
         }
 
         private static readonly TileIndex WhiteTileIndex = new TileIndex(15, 0);
-        private static readonly Rectangle WhiteTileSourceRect = new Rectangle(WhiteTileIndex.X * 16,
-            WhiteTileIndex.Y * 16, 16, 16);
+        private static readonly Rectangle WhiteTileSourceRect = new Rectangle(WhiteTileIndex.X * Constants.TileSize,
+            WhiteTileIndex.Y * Constants.TileSize, Constants.TileSize, Constants.TileSize);
 
         public void DrawSolidRectangle(Rectangle rect, Color drawColor, SpriteLayers layer)
         {
@@ -84,7 +84,7 @@ namespace TelraNix.Engine
 
         public void DrawString(string text, Point tilePosition, bool shadowed)
         {
-            DrawString(text, new Point(tilePosition.X * 16, tilePosition.Y * 16 - 2), shadowed, Color.LightGray, false);
+            DrawString(text, new Point(tilePosition.X * Constants.TileSize, tilePosition.Y * Constants.TileSize - 2), shadowed, Color.LightGray, false);
         }
 
         private static readonly Dictionary<Buttons, TileIndex> ButtonTiles = new Dictionary<Buttons, TileIndex>()
@@ -116,7 +116,7 @@ namespace TelraNix.Engine
 
         public void DrawString(string text, Point tilePosition, Point offsetInPixels)
         {
-            var textPos = new Vector2(tilePosition.X * 16 + offsetInPixels.X, tilePosition.Y * 16 -2 + offsetInPixels.Y);
+            var textPos = new Vector2(tilePosition.X * Constants.TileSize + offsetInPixels.X, tilePosition.Y * Constants.TileSize -2 + offsetInPixels.Y);
             SpriteBatch.DrawString(VinqueFont, text, textPos, Color.LightGray, 0, Vector2.Zero, 1f, SpriteEffects.None, SpriteLayers.UIText.ToFloat());
         }
 
@@ -216,7 +216,7 @@ namespace TelraNix.Engine
                     {
                         s.Layer = SpriteLayers.UIGraphics;
                         s.DrawColor = drawColor;
-                        s.DrawPosition = new Point(x * 16, y * 16);
+                        s.DrawPosition = new Point(x * Constants.TileSize, y * Constants.TileSize);
                         listToCreate.Add(s);
                     }
 

@@ -11,7 +11,7 @@ namespace TelraNix.Engine
         {
             this.KinematicBody = this.Body as KinematicBody;
             
-            if (bodyType == BodyTypes.NonMoving) this.KinematicBody.SetPushForce(9999);  
+            if (bodyType == BodyTypes.NonMoving) this.KinematicBody.SetPushForce(Constants.WallPushForce);  
         }
 
         public override void SetIntention()

@@ -48,7 +48,7 @@ namespace TelraNix.Engine
         public KinematicBody(BodyTypes bodyType)
             : base(bodyType)
         {
-            SetPushForce(10);
+            SetPushForce(Constants.DefaultPushForce);
             AffectedByGravity = false;
             IgnoreIntersections = false;
             IgnoreIntersectionsWithKinematics = true;
@@ -337,8 +337,8 @@ namespace TelraNix.Engine
         public override void WarpTo(int x, int y)
         {
             base.WarpTo(x, y);
-            _xGridPosition = x / 8;
-            _yGridPosition = y / 8;
+            _xGridPosition = x / Constants.KinematicObstructionGridSize;
+            _yGridPosition = y / Constants.KinematicObstructionGridSize;
             
             CacheKinematicObstructionRect();
         }
@@ -397,16 +397,16 @@ namespace TelraNix.Engine
 
                     if ( _gravityAccumulator >= 0 )
                     {
-                        TryMove(GravityDirection, _gravityAccumulator, 32, _pushForces[GravityDirection] );
+                        TryMove(GravityDirection, _gravityAccumulator, Constants.GravitySubPixelsPerFrameSquared, _pushForces[GravityDirection] );
                     }
                     else
                     {
-                        TryMove(GravityDirection.Opposite(), -_gravityAccumulator, 32, _pushForces[GravityDirection]);
+                        TryMove(GravityDirection.Opposite(), -_gravityAccumulator, Constants.GravitySubPixelsPerFrameSquared, _pushForces[GravityDirection]);
                     }
 
                     IsSupported = false;
                     applyGravity = true;
-                    _accelerationY = 32;
+                    _accelerationY = Constants.GravitySubPixelsPerFrameSquared;
                 }
             }
 
@@ -453,8 +453,8 @@ namespace TelraNix.Engine
             }
         }
 
-        private int XTargetPixels { get { return (_xGridPosition * 8) - ActorOffsetFromKinematicOrigin.X; } }
-        private int YTargetPixels { get { return (_yGridPosition * 8) - ActorOffsetFromKinematicOrigin.Y; } }
+        private int XTargetPixels { get { return (_xGridPosition * Constants.KinematicObstructionGridSize) - ActorOffsetFromKinematicOrigin.X; } }
+        private int YTargetPixels { get { return (_yGridPosition * Constants.KinematicObstructionGridSize) - ActorOffsetFromKinematicOrigin.Y; } }
 
         private void SnapToTargetPosition(MovementAxis axis)
         {

@@ -15,7 +15,7 @@ namespace TelraNix.Engine
                 for (int i = 0; i < widthInTiles; i++)
                 {
                     Sprite sprite = GraphicsProvider.CreateParticle(new TileIndex(0, 0));
-                    sprite.DrawPosition = new Point(i * 16, j * 16);
+                    sprite.DrawPosition = new Point(i * Constants.TileSize, j * Constants.TileSize);
                     sprite.DrawColor = Color.Black;
                     this._blackBoxes.Add(sprite);
                     this._fadeThresholds.Add((float)Extensions.RandomMax(widthInTiles) / (float)(widthInTiles + 1));

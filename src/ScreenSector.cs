@@ -68,10 +68,10 @@ namespace TelraNix.Engine
         {
             GridX = gridX;
             GridY = gridY;
-            XMin = GridX * 24;
-            YMin = GridY * 24;
-            XMax = XMin + 24;
-            YMax = YMin + 24;
+            XMin = GridX * Constants.CollisionSectorSize;
+            YMin = GridY * Constants.CollisionSectorSize;
+            XMax = XMin + Constants.CollisionSectorSize;
+            YMax = YMin + Constants.CollisionSectorSize;
         }
 
         public void AddBody(Body body)

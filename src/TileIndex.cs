@@ -49,7 +49,7 @@ namespace TelraNix.Engine
             }
         }
 
-        public TileIndex(int x, int y, int frames, int frameDelay) : this(x, y, frames, frameDelay, 16)
+        public TileIndex(int x, int y, int frames, int frameDelay) : this(x, y, frames, frameDelay, Constants.TileSize)
         {
         }
 

@@ -88,7 +88,7 @@ namespace TelraNix.Engine.Audio
                 _fadeTimer--;
                 if (_fadeTimer % 5 == 0)
                 {
-                    MediaPlayer.Volume = 0.4f * ((float)_fadeTimer / (float)180);
+                    MediaPlayer.Volume = Constants.MusicVolume * ((float)_fadeTimer / Constants.MusicFadeTime);
                 }
                 if (_fadeTimer <= 0)
                 {
@@ -117,7 +117,7 @@ namespace TelraNix.Engine.Audio
             }
 
             MediaPlayer.IsRepeating = true;
-            MediaPlayer.Volume = 0.4f;
+            MediaPlayer.Volume = Constants.MusicVolume;
 
             _currentSong = _nextSong;
 
@@ -154,7 +154,7 @@ namespace TelraNix.Engine.Audio
 
             if (song == _currentSong)
             {
-                MediaPlayer.Volume = 0.4f;
+                MediaPlayer.Volume = Constants.MusicVolume;
                 _nextSong = null;
                 _fadeTimer = 0;
                 return;
@@ -181,7 +181,7 @@ namespace TelraNix.Engine.Audio
         {
             if (_fadeTimer <= 0)
             {
-                _fadeTimer = 180;
+                _fadeTimer = Constants.MusicFadeTime;
             }
             _playSilence = true;
         }

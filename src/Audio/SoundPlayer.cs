@@ -18,7 +18,7 @@ namespace TelraNix.Engine.Audio
             if (_sfxStartedThisFrame.Contains(sound))
                 return;
 
-            sound.Sound.Play(sound.Volume * .8f, 0, pan * 2 - 1);
+            sound.Sound.Play(sound.Volume * Constants.SfxVolume, 0, pan * 2 - 1);
             _sfxStartedThisFrame.Add(sound);
         }
 

@@ -173,25 +173,25 @@ namespace TelraNix.Engine.Menus
 			if (Style == CursorStyles.SolidSquare)
 			{
 				Sprite = SolidWhiteSprite;
-				Sprite.DrawPosition = new Point(X * (16 + Padding) + TopLeftPosition.X, Y * (16 + Padding) + TopLeftPosition.Y);
+				Sprite.DrawPosition = new Point(X * (Constants.TileSize + Padding) + TopLeftPosition.X, Y * (Constants.TileSize + Padding) + TopLeftPosition.Y);
 			}
 			else if (Style == CursorStyles.OuterBorder)
 			{
 				Sprite = OuterBorderSprite;
-				Sprite.DrawPosition = new Point(X * (16 + Padding) + TopLeftPosition.X - 8, Y * (16 + Padding) + TopLeftPosition.Y - 8);
+				Sprite.DrawPosition = new Point(X * (Constants.TileSize + Padding) + TopLeftPosition.X - 8, Y * (Constants.TileSize + Padding) + TopLeftPosition.Y - 8);
 			}
 			else if (Style == CursorStyles.SpinningSoul)
 			{
 				BlinkOff = true;
 				Sprite = SpinningSoul;
-				Sprite.DrawPosition = new Point(X * (16 + Padding) + TopLeftPosition.X - 8, Y * (16 + Padding) + TopLeftPosition.Y - 4);
+				Sprite.DrawPosition = new Point(X * (Constants.TileSize + Padding) + TopLeftPosition.X - 8, Y * (Constants.TileSize + Padding) + TopLeftPosition.Y - 4);
 				Sprite.Update();
 			}
 			else if (Style == CursorStyles.Flame)
 			{
 				BlinkOff = true;
 				Sprite = Flame;
-				Sprite.DrawPosition = new Point(X * (16 + Padding) + TopLeftPosition.X - 4, Y * (16 + Padding) + TopLeftPosition.Y - 8);
+				Sprite.DrawPosition = new Point(X * (Constants.TileSize + Padding) + TopLeftPosition.X - 4, Y * (Constants.TileSize + Padding) + TopLeftPosition.Y - 8);
 				Sprite.Update();
 			}
 

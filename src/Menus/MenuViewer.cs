@@ -74,13 +74,13 @@ namespace TelraNix.Engine.Menus
         {
             base.SetDimensions(areaInTiles);
 
-            HeaderTextPositionInTiles = new Point(TopLeftPosition.X / 16 + 1, TopLeftPosition.Y / 16 + 1);
+            HeaderTextPositionInTiles = new Point(TopLeftPosition.X / Constants.TileSize + 1, TopLeftPosition.Y / Constants.TileSize + 1);
             ToolTipPositionInTiles = new Point(areaInTiles.X + 3, areaInTiles.Bottom - 2);
 
             _window.SetDimensions(areaInTiles, Color.White, Color.Red);
             _window.Active = true;
 
-            _cursor.TopLeftPosition = new Point(TopLeftPosition.X + 16, TopLeftPosition.Y + 32);
+            _cursor.TopLeftPosition = new Point(TopLeftPosition.X + Constants.TileSize, TopLeftPosition.Y + 32);
         }
 
         public override void HandleInput()
@@ -186,7 +186,7 @@ namespace TelraNix.Engine.Menus
             GraphicsProvider.DrawString(Menu.Header, HeaderTextPositionInTiles);
 
             for (int y = 0; y < _menu.Length; y++)
-                GraphicsProvider.DrawString(_menu[y].Text, new Point(TopLeftPosition.X / 16 + 2, TopLeftPosition.Y / 16 + y + 2));
+                GraphicsProvider.DrawString(_menu[y].Text, new Point(TopLeftPosition.X / Constants.TileSize + 2, TopLeftPosition.Y / Constants.TileSize + y + 2));
 
             if (HasFocus && _menu != null && CurrentMenuItem.ToolTipText != string.Empty)
                 GraphicsProvider.DrawString(CurrentMenuItem.ToolTipText, ToolTipPositionInTiles);

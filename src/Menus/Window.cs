@@ -36,7 +36,7 @@ namespace TelraNix.Engine.Menus
         {
             GraphicsProvider.BuildWindowTiles(this._borderSpritesActive, sizeInTiles, activeColor, horizontalLineInterval);
             GraphicsProvider.BuildWindowTiles(this._borderSpritesInactive, sizeInTiles, inactiveColor, horizontalLineInterval);
-            this.screenArea = new Rectangle(sizeInTiles.X * 16, sizeInTiles.Y * 16, sizeInTiles.Width * 16, sizeInTiles.Height * 16);
+            this.screenArea = new Rectangle(sizeInTiles.X * Constants.TileSize, sizeInTiles.Y * Constants.TileSize, sizeInTiles.Width * Constants.TileSize, sizeInTiles.Height * Constants.TileSize);
             this._innerScreenArea = new Rectangle(
                 this.screenArea.X + 4,
                 this.screenArea.Y + 4,
