@@ -45,28 +45,7 @@ namespace TelraNix.Engine
         public Point OffsetWithinCellForMapPlacement;
         public static IGraphicsService GraphicsProvider;
         
-        private ActorEventHandler _destroyed;
-        public event ActorEventHandler Destroyed
-        {
-            add
-            {
-                ActorEventHandler h; ActorEventHandler c;
-                do
-                {
-                    h = _destroyed; c = System.Delegate.Combine(h, value) as ActorEventHandler;
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _destroyed, c, h) != h);
-            }
-            remove
-            {
-                ActorEventHandler h; ActorEventHandler c;
-                do
-                {
-                    h = _destroyed; c = System.Delegate.Remove(h, value) as ActorEventHandler;
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _destroyed, c, h) != h);
-            }
-        }
+        public event ActorEventHandler Destroyed;
 
         private bool _expireNextFrame;
         public bool IsKinematicCollisionAreaVisible;
@@ -167,9 +146,9 @@ namespace TelraNix.Engine
                 if (Sprite != null) Sprite.Invisible = true;
                 Body.Destroy();
 
-                if (_destroyed != null)
+                if (Destroyed != null)
                 {
-                    _destroyed(this, null);
+                    Destroyed(this, null);
                 }
                 OnDestroyed();
             }

@@ -471,8 +471,7 @@ namespace TelraNix.Engine
 								KinematicBody other = b as KinematicBody;
 								if (other != null)
 								{
-									bool resolvedClipping = ResolveClipping(body, other, MovementAxis.X);
-									if (resolvedClipping)
+									if (ResolveClipping(body, other, MovementAxis.X))
 									{
 										return;
 									}
@@ -495,8 +494,7 @@ namespace TelraNix.Engine
 								KinematicBody other = b as KinematicBody;
 								if (other != null)
 								{
-									bool breakIteration = ResolveClipping(body, other, MovementAxis.Y);
-									if (breakIteration)
+									if (ResolveClipping(body, other, MovementAxis.Y))
 									{
 										return;
 									}
@@ -765,8 +763,6 @@ namespace TelraNix.Engine
 				return false;
 			}
 
-			bool nextBodyIndex = false;
-
 			ScreenSector sector = _bodyTable[dynamicBody];
 
 			foreach (ScreenSector adjacent in sector.AdjacentSectors)
@@ -880,7 +876,7 @@ namespace TelraNix.Engine
 					}
 				}
 			}
-			return nextBodyIndex;
+			return false;
 		}
 
 		public Point GetNearestSafePoint(Point position, Body checkBody)

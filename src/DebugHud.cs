@@ -72,14 +72,14 @@ namespace TelraNix.Engine
             {
                 for (int i = 0; i < _registration.Count; i++)
                 {
-                    ShadowDraw(spriteBatch, _registration[i].ToString(), new Vector2(10f, 50f + (float)(i + 1) * 24));
+                    ShadowDraw(spriteBatch, _registration[i].ToString(), new Vector2(10f, 50f + (i + 1) * 24));
                 }
             }
 
             int top = 660 - (_eventLogQueue.Count * 20);
             for (int i = 0; i < _eventLogQueue.Count; i++)
             {
-                ShadowDraw(spriteBatch, _eventLogQueue[i].ToString(), new Vector2(10f, (float)top + (i * 20)));
+                ShadowDraw(spriteBatch, _eventLogQueue[i].ToString(), new Vector2(10f, top + (i * 20)));
             }
         }
 

@@ -352,7 +352,7 @@ namespace TelraNix.Engine
 
 		public static bool RandomCoinToss()
 		{
-			return RandomNumber(0, 1) == 0 ? true : false;
+			return RandomNumber(0, 1) == 0;
 		}
 	}
 }

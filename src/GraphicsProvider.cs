@@ -122,8 +122,7 @@ namespace TelraNix.Engine
 
         public TextSprite CreateTextSprite(bool smallFont)
         {
-            var textSprite = new TextSprite(this, smallFont ? TinyFont : VinqueFont);
-            return textSprite;
+            return new TextSprite(this, smallFont ? TinyFont : VinqueFont);
         }
 
         public Sprite CreateSprite(TileIndex index)

@@ -47,7 +47,7 @@ namespace TelraNix.Engine
                 if (decal != null)
                 {
                     Decal.DrawColor = GetColorForGroup(this.GroupID);
-                    Decal.Layer = (SpriteLayers)((int)this.Sprite.Layer - 1);
+                    Decal.Layer = this.Sprite.Layer - 1;
                 }
             }
             else

@@ -20,9 +20,7 @@ namespace TelraNix.Engine
         }
         public void AddDirection(int x, int y, CardinalDirections railDirection)
         {
-            var directions = _railDirectionTable[x, y];
-            directions |= railDirection;
-            _railDirectionTable[x, y] = directions;
+            _railDirectionTable[x, y] |= railDirection;
         }
         public void Clear()
         {

@@ -18,7 +18,7 @@ namespace TelraNix.Engine
                     sprite.DrawPosition = new Point(i * Constants.TileSize, j * Constants.TileSize);
                     sprite.DrawColor = Color.Black;
                     this._blackBoxes.Add(sprite);
-                    this._fadeThresholds.Add((float)Extensions.RandomMax(widthInTiles) / (float)(widthInTiles + 1));
+                    this._fadeThresholds.Add((float)Extensions.RandomMax(widthInTiles) / (widthInTiles + 1));
                 }
             }
         }

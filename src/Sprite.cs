@@ -95,7 +95,7 @@ namespace TelraNix.Engine
         static int RotTicks = 16;
         static int RotTicksFine = 16 * 4;
 
-        static readonly Vector2 Origin = new Vector2((float)(Constants.TileSize / 2), (float)(Constants.TileSize / 2));
+        static readonly Vector2 Origin = new Vector2(Constants.TileSize / 2, Constants.TileSize / 2);
 
         static Sprite()
         {

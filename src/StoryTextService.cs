@@ -222,7 +222,7 @@ namespace TelraNix.Engine
 		}
 		private static Color GetColorFromPercent(int current, int max)
 		{
-			float percent = (float)current / (float)max;
+			float percent = (float)current / max;
 			return new Color(percent, percent, percent, 1.0f);
 		}
 		#region IStoryTextService Members

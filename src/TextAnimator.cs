@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace TelraNix.Engine
 {
-    public class TextAnimator : TelraNix.Engine.Control
+    public class TextAnimator : Control
     {
         private int _textAnimationTimer;
         private int _textAnimationCurrentLength;

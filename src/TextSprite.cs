@@ -247,7 +247,7 @@ namespace TelraNix.Engine
 
 			if (this.Shadowed)
 			{
-				this.SpriteBatch.DrawString(this.Font, this.Text, position, Color.Black, 0, new Vector2(-1,-1), scale, SpriteEffects.None, ((SpriteLayers)this.Layer + 1).ToFloat());
+				this.SpriteBatch.DrawString(this.Font, this.Text, position, Color.Black, 0, new Vector2(-1,-1), scale, SpriteEffects.None, (this.Layer + 1).ToFloat());
 			}
 
 			this.SpriteBatch.DrawString(this.Font, this.Text, position, this.ActualColor, 0, Vector2.Zero, scale, SpriteEffects.None, this.Layer.ToFloat());
