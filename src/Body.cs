@@ -496,20 +496,20 @@ namespace TelraNix.Engine
             ClipVelocityToMax(d.GetAxis(), max);
         }
 
-        public void ApplyFriction(MovementAxis axis, float frc)
+        public void ApplyFriction(MovementAxis axis, float friction)
         {
-            if (frc < 0 || frc > 1)
+            if (friction < 0 || friction > 1)
             {
                 throw new ArgumentException("Friction must be between 0 and 1.");
             }
             
             if (axis == MovementAxis.X)
             {
-                VelocityX = (int)(frc * VelocityX);
+                VelocityX = (int)(friction * VelocityX);
             }
             else
             {
-                VelocityY = (int)(frc * VelocityY);
+                VelocityY = (int)(friction * VelocityY);
             }
         }
 
@@ -718,27 +718,27 @@ namespace TelraNix.Engine
 
         public static Directions GetClippingEdgeByRelativeMovement(Body movingBody, Body checkBody, MovementAxis axis)
         {
-            var prevPos = (movingBody.MovementSinceLastFrame - checkBody.MovementSinceLastFrame);
+            var relativeMovement = (movingBody.MovementSinceLastFrame - checkBody.MovementSinceLastFrame);
 
             if (axis == MovementAxis.X)
             {
                 // Direction is in relation to the clipee, i.e. the body with velocity and NOT the body with movement due to "other forces."
-                if (prevPos.X < 0)
+                if (relativeMovement.X < 0)
                 {
                     return Directions.Left;
                 }
-                else if (prevPos.X > 0)
+                else if (relativeMovement.X > 0)
                 {
                     return Directions.Right;
                 }
             }
             else
             {
-                if (prevPos.Y > 0)
+                if (relativeMovement.Y > 0)
                 {
                     return Directions.Down;
                 }
-                else if (prevPos.Y < 0)
+                else if (relativeMovement.Y < 0)
                 {
                     return Directions.Up;
                 }

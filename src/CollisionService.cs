@@ -200,12 +200,12 @@ namespace TelraNix.Engine
 
 								if (other.CannotBePushedBy(d, force))
 								{
-									movingBody._blockingBodyToRight = other;
+									movingBody._blockingBody = other;
 									return other;
 								}
 								else
 								{
-									movingBody._blockingBodyToRight = null;
+									movingBody._blockingBody = null;
 								}
 
 								if (d.GetAxis() == MovementAxis.X)
@@ -776,7 +776,7 @@ namespace TelraNix.Engine
 							if (!dynamicBody.IsWallZoomer || (dynamicBody.SupportingBody != b))
 							{
 								Rectangle dynamicRect = dynamicBody.DynamicObstructionRect;
-								Rectangle globalRect = b.DynamicObstructionRect;
+								Rectangle otherRect = b.DynamicObstructionRect;
 
 								Vector2 relativeMovement = dynamicBody.MovementSinceLastFrame - b.MovementSinceLastFrame;
 								Directions recommendedOrientation = Directions.None;
@@ -786,39 +786,39 @@ namespace TelraNix.Engine
 								{
 									// we're moving up and they should be clipping each other,
 									// or we've already clipped (the tops should be flush)
-									if ((dynamicRect.Left < globalRect.Right) && (dynamicRect.Right > globalRect.Left))
+									if ((dynamicRect.Left < otherRect.Right) && (dynamicRect.Right > otherRect.Left))
 									{
-										if ((dynamicRect.Bottom > globalRect.Top) && (dynamicRect.Bottom < globalRect.Bottom))
+										if ((dynamicRect.Bottom > otherRect.Top) && (dynamicRect.Bottom < otherRect.Bottom))
 										{
 											isClipping = true;
 											if (relativeMovement.X < 0)
 											{
-												if (dynamicRect.Left - relativeMovement.X < globalRect.Right)
+												if (dynamicRect.Left - relativeMovement.X < otherRect.Right)
 												{
 													recommendedOrientation = Directions.Down;
 												}
 											}
 											else
 											{
-												if (dynamicRect.Right + relativeMovement.X > globalRect.Left)
+												if (dynamicRect.Right + relativeMovement.X > otherRect.Left)
 												{
 													recommendedOrientation = Directions.Down;
 												}
 											}
 										}
-										else if ((dynamicRect.Top < globalRect.Bottom) && (dynamicRect.Top > globalRect.Top))
+										else if ((dynamicRect.Top < otherRect.Bottom) && (dynamicRect.Top > otherRect.Top))
 										{
 											isClipping = true;
 											if (relativeMovement.X < 0)
 											{
-												if (dynamicRect.Left - relativeMovement.X < globalRect.Right)
+												if (dynamicRect.Left - relativeMovement.X < otherRect.Right)
 												{
 													recommendedOrientation = Directions.Up;
 												}
 											}
 											else
 											{
-												if (dynamicRect.Right + relativeMovement.X > globalRect.Left)
+												if (dynamicRect.Right + relativeMovement.X > otherRect.Left)
 												{
 													recommendedOrientation = Directions.Up;
 												}
@@ -829,9 +829,9 @@ namespace TelraNix.Engine
 									// are we currently clipping??
 								else
 								{
-									if ((dynamicRect.Top < globalRect.Bottom) && (dynamicRect.Bottom > globalRect.Top))
+									if ((dynamicRect.Top < otherRect.Bottom) && (dynamicRect.Bottom > otherRect.Top))
 									{
-										if ((dynamicRect.Right > globalRect.Left) && (dynamicRect.Right < globalRect.Right))
+										if ((dynamicRect.Right > otherRect.Left) && (dynamicRect.Right < otherRect.Right))
 										{
 											// not relevant. we are clipping the left.
 											// because we are not moving in y, it doesn't matter
@@ -839,7 +839,7 @@ namespace TelraNix.Engine
 											isClipping = true;
 											recommendedOrientation = Directions.Right;
 										}
-										else if ((dynamicRect.Left < globalRect.Right) && (dynamicRect.Left > globalRect.Left))
+										else if ((dynamicRect.Left < otherRect.Right) && (dynamicRect.Left > otherRect.Left))
 										{
 											isClipping = true;
 											recommendedOrientation = Directions.Left;

@@ -106,7 +106,7 @@ namespace TelraNix.Engine
             return;
         }
 
-        public virtual void UseSkill(Buttons sb)
+        public virtual void UseSkill(Buttons buttons)
         {
         }
 

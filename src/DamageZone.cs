@@ -86,15 +86,15 @@ namespace TelraNix.Engine
 
         protected override void OnIntersection(Actor collidedActor)
         {
-            var doIt = false;
+            var mayDamage = false;
             var creature = collidedActor as Creature;
             if (creature != null)
             {
                 if (CanHarm(Attacker, creature))
-                    doIt = true;
+                    mayDamage = true;
             }
-            else doIt = true;
-            if (doIt && IsDamagedBy(DamageType, collidedActor))
+            else mayDamage = true;
+            if (mayDamage && IsDamagedBy(DamageType, collidedActor))
             {                    
                 collidedActor.Damage(this);
                 if (!PersistentDamage)

@@ -106,7 +106,7 @@ namespace TelraNix.Engine
         void MoveForward();
         void WalkLaterally(Directions d);
         void NeutralMovement(MovementAxis axis);
-        void UseSkill(Buttons sb);
+        void UseSkill(Buttons buttons);
         void JumpBegin();
         void JumpRelease();
         void Dash();

@@ -30,7 +30,7 @@ namespace TelraNix.Engine
         Dictionary<Directions, int> _pushForces = new Dictionary<Directions, int>();
 
         List<KinematicBody> _pushableBodies = new List<KinematicBody>();
-        public KinematicBody _blockingBodyToRight;
+        public KinematicBody _blockingBody;
 
         #region Events
 
@@ -200,7 +200,7 @@ namespace TelraNix.Engine
                 return _pushableBodies.Count > 0;
             }            
 
-            _blockingBodyToRight = blockingKinematic;
+            _blockingBody = blockingKinematic;
             blockingKinematic.OnBump(this, d);
             OnBump(blockingKinematic, d.Opposite());
 

@@ -195,18 +195,18 @@ namespace TelraNix.Engine
 					case FaderStages.FullyFadedIn:
 						return DrawColor;
 					case FaderStages.FadingIn:
-						float colorResult0 = 1.0f - _fadeTimer / (float)FadeInTime;
-						float colorResultR = DrawColor.R / 255.0f * colorResult0;
-						float colorResultG = DrawColor.G / 255.0f * colorResult0;
-						float colorResultB = DrawColor.B / 255.0f * colorResult0;
+						float brightness = 1.0f - _fadeTimer / (float)FadeInTime;
+						float colorResultR = DrawColor.R / 255.0f * brightness;
+						float colorResultG = DrawColor.G / 255.0f * brightness;
+						float colorResultB = DrawColor.B / 255.0f * brightness;
 						return new Color(colorResultR, colorResultG, colorResultB, 1.0f);
 					case FaderStages.FullyFadedOut:
 						return Color.Black;
 					case FaderStages.FadingOut:
-						colorResult0 = _fadeTimer / (float)FadeOutTime;
-						colorResultR = DrawColor.R / 255.0f * colorResult0;
-						colorResultG = DrawColor.G / 255.0f * colorResult0;
-						colorResultB = DrawColor.B / 255.0f * colorResult0;
+						brightness = _fadeTimer / (float)FadeOutTime;
+						colorResultR = DrawColor.R / 255.0f * brightness;
+						colorResultG = DrawColor.G / 255.0f * brightness;
+						colorResultB = DrawColor.B / 255.0f * brightness;
 						return new Color(colorResultR, colorResultG, colorResultB, 1.0f);
 					default:
 						throw new InvalidOperationException();

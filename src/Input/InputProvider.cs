@@ -365,8 +365,8 @@ namespace TelraNix.Engine.Input
         }
         public bool IsButtonReleased(Buttons b, PlayerIndex index)
         {
-            var newStates = _lastStates[(int)index] & (_currentStates[(int)index] ^ _lastStates[(int)index]);
-            return (newStates & (int)b) != 0;
+            var releasedStates = _lastStates[(int)index] & (_currentStates[(int)index] ^ _lastStates[(int)index]);
+            return (releasedStates & (int)b) != 0;
         }
     }
 }

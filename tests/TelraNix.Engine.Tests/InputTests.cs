@@ -16,7 +16,7 @@ namespace TelraNix.Engine.Tests
             public void MoveForward() { Calls.Add("forward"); }
             public void WalkLaterally(Directions d) { Calls.Add("walk " + d); }
             public void NeutralMovement(MovementAxis axis) { Calls.Add("neutral"); }
-            public void UseSkill(Buttons sb) { Calls.Add("skill"); }
+            public void UseSkill(Buttons buttons) { Calls.Add("skill"); }
             public void JumpBegin() { Calls.Add("jump"); }
             public void JumpRelease() { Calls.Add("release"); }
             public void Dash() { Calls.Add("dash"); }
