@@ -41,7 +41,7 @@ namespace TelraNix.Engine
             switch (victim.Material)
             {
                 case Materials.TNT : 
-                    return (dmgType == default(DamageTypes));
+                    return (dmgType == DamageTypes.Fire);
                 case Materials.Wood :
                     return dmgType != DamageTypes.Electricity;
                 case Materials.Flesh :
