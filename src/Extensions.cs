@@ -10,7 +10,6 @@ namespace TelraNix.Engine
 {
 	public static class Extensions
 	{
-		static string[] PointSplitterArray;
 		static Random rnd = new Random();
 
 		public static bool ContainsButton(this Buttons buttons, Buttons checkButton)
@@ -36,8 +35,8 @@ namespace TelraNix.Engine
 
 		public static Point ToPointFromCleanXml(this string s)
 		{
-			PointSplitterArray = s.Split(',');
-			return new Point(int.Parse(PointSplitterArray[0]), int.Parse(PointSplitterArray[1]));
+			string[] coordinates = s.Split(',');
+			return new Point(int.Parse(coordinates[0]), int.Parse(coordinates[1]));
 		}
 
 		public static float ToFloat(this SpriteLayers layer)
