@@ -667,8 +667,7 @@ namespace TelraNix.Engine
 
         public Boolean CollidesWithDynamic(Rectangle rect)
         {
-            var wr = DynamicObstructionRect;
-            if (wr.Right > rect.X &&
+            if (DynamicObstructionRect.Right > rect.X &&
                 DynamicObstructionRect.Bottom > rect.Y &&
                 DynamicObstructionRect.X < rect.Right &&
                 DynamicObstructionRect.Y < rect.Bottom)
@@ -683,8 +682,7 @@ namespace TelraNix.Engine
 
         public Boolean CollidesWithDynamic(Body body2)
         {
-            var wr = DynamicObstructionRect;
-            if (wr.Right > body2.DynamicObstructionRect.X &&
+            if (DynamicObstructionRect.Right > body2.DynamicObstructionRect.X &&
                 DynamicObstructionRect.Bottom > body2.DynamicObstructionRect.Y &&
                 DynamicObstructionRect.X < body2.DynamicObstructionRect.Right &&
                 DynamicObstructionRect.Y < body2.DynamicObstructionRect.Bottom)
@@ -700,8 +698,7 @@ namespace TelraNix.Engine
 
         public static Boolean CollidesWithDynamic(Body body1, Body body2)
         {
-            var wr = body1.DynamicObstructionRect;
-            if (wr.Right > body2.DynamicObstructionRect.X &&
+            if (body1.DynamicObstructionRect.Right > body2.DynamicObstructionRect.X &&
                 body1.DynamicObstructionRect.Bottom > body2.DynamicObstructionRect.Y &&
                 body1.DynamicObstructionRect.X < body2.DynamicObstructionRect.Right &&
                 body1.DynamicObstructionRect.Y < body2.DynamicObstructionRect.Bottom)

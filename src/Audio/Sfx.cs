@@ -38,13 +38,10 @@ namespace TelraNix.Engine.Audio
             SoundEffectInstance instance = null;
             if (this.Loop)
             {
-                if (instance == null)
-                {
-                    instance = Sound.CreateInstance();
-                    instance.Volume = this.Volume;
-                    instance.IsLooped = true;
-                    instance.Play();
-                }
+                instance = Sound.CreateInstance();
+                instance.Volume = this.Volume;
+                instance.IsLooped = true;
+                instance.Play();
             }
             else
             {
