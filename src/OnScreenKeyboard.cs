@@ -22,7 +22,7 @@ namespace TelraNix.Engine
         {
         }
 
-        #region IGameComponent Members
+        #region IUpdateable Members
 
         public bool Enabled
         {
@@ -107,7 +107,7 @@ namespace TelraNix.Engine
 
         #endregion
 
-        #region IGameComponent Members
+        #region IUpdateable Members
 
         public int UpdateOrder
         {

@@ -82,7 +82,7 @@ namespace TelraNix.Engine
 		}
 		#endregion
 
-		#region UpdateableComponent Members
+		#region IUpdateable Members
 
 
 
@@ -199,7 +199,7 @@ namespace TelraNix.Engine
 
 		#endregion
 
-		#region ITextService Members
+		#region IStoryTextService Members
 
 		public Color ShaderColor
 		{
@@ -239,7 +239,7 @@ namespace TelraNix.Engine
 
 		#endregion
 
-		#region GameComponent Members
+		#region IGameComponent Members
 
 		public void Initialize()
 		{
@@ -250,13 +250,13 @@ namespace TelraNix.Engine
 
 		#endregion
 
-		#region IGameComponent Members
+		#region IUpdateable Members
 
 		public bool Enabled { get; set; }
 
 		#endregion
 
-		#region IGameComponent Members
+		#region IUpdateable Members
 
 		public event EventHandler<EventArgs> EnabledChanged;
 

@@ -22,7 +22,7 @@ namespace TelraNix.Engine.Audio
             _sfxStartedThisFrame.Add(sound);
         }
 
-        #region IGameComponent Members
+        #region IUpdateable Members
 
         public bool Enabled
         {
@@ -42,7 +42,7 @@ namespace TelraNix.Engine.Audio
 
         #endregion
 
-        #region IGameComponent Members
+        #region IUpdateable Members
 
 
         public int UpdateOrder
