@@ -64,16 +64,16 @@ namespace TelraNix.Engine
         }
 
 
-        public void DrawString(string text, Point pos, bool shadowed, Color color, bool centered)
+        public void DrawString(string text, Point screenPosition, bool shadowed, Color color, bool centered)
         {
             Vector2 absolutePosition;
             if (centered)
             {
                 var width = (int)VinqueFont.MeasureString(text).X;
-                absolutePosition = new Vector2(WidthInPixels / 2 - width / 2, pos.Y);
+                absolutePosition = new Vector2(WidthInPixels / 2 - width / 2, screenPosition.Y);
             }
             else
-                absolutePosition = pos.ToVector2();
+                absolutePosition = screenPosition.ToVector2();
 
             SpriteBatch.DrawString(VinqueFont, text, absolutePosition, color, 0, Vector2.Zero, 1f, SpriteEffects.None, SpriteLayers.UIText.ToFloat());
             if (shadowed)

@@ -24,44 +24,44 @@ namespace TelraNix.Engine
 
         public static ScreenSector[][] BuildScreenSectors(int gridXMax, int gridYMax, List<ScreenSector> outputList)
         {
-            ScreenSector[][] arr = new ScreenSector[gridYMax][];
+            ScreenSector[][] sectorTable = new ScreenSector[gridYMax][];
 
             /* Build our grid: */
 
             for (int y = 0; y < gridYMax; y++)
             {
-                arr[y] = new ScreenSector[gridXMax];
+                sectorTable[y] = new ScreenSector[gridXMax];
 
                 for (int x = 0; x < gridXMax; x++)
                 {
                     ScreenSector s = new ScreenSector(x, y);
-                    arr[y][x] = s;
+                    sectorTable[y][x] = s;
                     outputList.Add(s);
                 }
             }
 
             /* For each square, we'll find out which other squares intersect it: */
 
-            foreach (ScreenSector ssector in outputList)
+            foreach (ScreenSector sector in outputList)
             {
-                int gridX = ssector.GridX;
-                int gridY = ssector.GridY;
+                int gridX = sector.GridX;
+                int gridY = sector.GridY;
 
                 foreach (ScreenSector s in outputList)
                 {
-                    if ( s != ssector )
+                    if ( s != sector )
                     {
                         if (s.GridX >= gridX - 1 && s.GridX <= gridX + 1 && s.GridY >= gridY - 1 && s.GridY <= gridY + 1)
                         {
-                            ssector.AdjacentSectors.Add(s);
+                            sector.AdjacentSectors.Add(s);
                         }
                     }
                 }
 
-                ssector.AdjacentSectors.Add(ssector);
+                sector.AdjacentSectors.Add(sector);
             }              
 
-            return arr;
+            return sectorTable;
         }
 
         private ScreenSector(int gridX, int gridY)
