@@ -129,7 +129,7 @@ namespace TelraNix.Engine
                     if (body.LeftSubPixel < 0 || body.TopSubPixel < 0)
                     {
                         // ignore
-                        return;
+                        continue;
                     }
                     else
                     {
