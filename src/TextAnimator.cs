@@ -117,8 +117,11 @@ namespace TelraNix.Engine
 
                 if (currentCount >= widthInChars)
                 {
+                    bool noSpaceSinceCut = lastBreakAt <= placeToCut;
+                    if (noSpaceSinceCut)
+                        lastBreakAt = i;
                     sb.AppendLine(text.Substring(placeToCut, lastBreakAt - placeToCut).Trim());
-                    currentCount = i - lastBreakAt;
+                    currentCount = noSpaceSinceCut ? 1 : i - lastBreakAt;
                     placeToCut = lastBreakAt;
                 }
                 else
