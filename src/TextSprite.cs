@@ -132,7 +132,7 @@ namespace TelraNix.Engine
 			HoldOnFullTime = holdTime;
 			FadeOutTime = fadeOutTime;
 
-			if (fadeOutTime > 0)
+			if (fadeInTime > 0)
 			{
 				_faderStage = FaderStages.FadingIn;
 				_fadeTimer = FadeInTime;
