@@ -164,7 +164,8 @@ namespace TelraNix.Engine
                     default:
                         throw new InvalidOperationException();
                 }
-                this._rotation = RotationTable[_rotationCompass];
+                _rotationCompass = _rotationCompass * this.CurrentRotationTable.Length / RotTicks;
+                this._rotation = this.CurrentRotationTable[_rotationCompass];
             }
         }
 
