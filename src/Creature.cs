@@ -497,8 +497,8 @@ namespace TelraNix.Engine
 
             if (this.Facing == Directions.Down)
                 this.Sprite = this.AnimationTable[CreaturePoses.Falling];
-
-            this.Sprite = this.AnimationTable[this.Pose];
+            else
+                this.Sprite = this.AnimationTable[this.Pose];
 
             this.Sprite.SpriteEffect = this.Facing == Directions.Left ? SpriteEffects.FlipHorizontally : SpriteEffects.None;
 
