@@ -96,7 +96,7 @@ namespace TelraNix.Engine
 				{
 					if (b != body)
 					{
-						if (!b.DoNotClipDynamics)
+						if (!b.DoNotClipDynamics || !ignoreIntangibleKinematics)
 						{
 							KinematicBody potential = b as KinematicBody;
 							if (potential != null)
