@@ -69,7 +69,7 @@ namespace TelraNix.Engine
                     {
                         this.KinematicBody.SetKinematicObstructionRect(
                             0, 0,
-                            2, 1);
+                            2, 2);
 
                         this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(0, 4);
                     }
@@ -87,8 +87,8 @@ namespace TelraNix.Engine
                     if (fullSizeKinematic)
                     {
                         this.KinematicBody.SetKinematicObstructionRect(
-                            0, 0,
-                            1, 2);
+                            1, 0,
+                            2, 2);
 
                         this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(-4, 0);
                     }
@@ -107,7 +107,7 @@ namespace TelraNix.Engine
                     {
                         this.KinematicBody.SetKinematicObstructionRect(
                             0, 0,
-                            1, 2);
+                            2, 2);
 
                         this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(4, 0);
                     }
