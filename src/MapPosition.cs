@@ -72,6 +72,8 @@ namespace TelraNix.Engine
 
         public override bool Equals(object obj)
         {
+            if (!(obj is MapPosition))
+                return false;
             MapPosition p = (MapPosition)obj;
             return this._x == p._x && this._y == p._y;
         }
